@@ -1,6 +1,7 @@
 // The library's start: lists the token services in the registry file (first argument) and signs the
 // user (second and third arguments) in at each running one.
 using System;
+using System.Net.Http;
 using System.Threading;
 using Evvovik.Net.Http;
 using Evvovik.Registration;
@@ -18,7 +19,14 @@ foreach (IDiscoveredAuthenticationClient client in await discovery.GetClients())
     if (client.Running)
     {
         Console.WriteLine(await client.GetOpenIdConfiguration(CancellationToken.None));
-        AuthTokenData token = await client.Authenticate(args[1], args[2]);
-        Console.WriteLine($"token type: {token.TokenType}, expires in: {token.ExpiresIn}, access token: {token.AccessToken}");
+        try
+        {
+            AuthTokenData token = await client.Authenticate(args[1], args[2]);
+            Console.WriteLine($"token type: {token.TokenType}, expires in: {token.ExpiresIn}, access token: {token.AccessToken}");
+        }
+        catch (HttpRequestException e)
+        {
+            Console.WriteLine($"sign-in failed: {e.Message}");
+        }
     }
 }

@@ -53,8 +53,11 @@ namespace Evvovik.Security
                     {"response_type", "id_token token" }
                 };
 
-                IHttpResponseMessage response = await client.PostAsync(tokenEndpoint, new FormUrlEncodedContent(form), cancellationToken);
-                return await response.Content.ReadAsJsonAsync<AuthTokenData>();
+                using (IHttpResponseMessage response = await client.PostAsync(tokenEndpoint, new FormUrlEncodedContent(form), cancellationToken))
+                {
+                    response.EnsureSuccessStatusCode();
+                    return await response.Content.ReadAsJsonAsync<AuthTokenData>();
+                }
             }
         }
 
@@ -140,7 +143,7 @@ namespace Evvovik.Security
                         }, cancellationToken);
 
                     cts.Token.WaitHandle.WaitOne();
-                    return endpoint;
+                    return endpoint ?? throw new HttpRequestException("No authentication server answered.");
                 }
             }, cancellationToken);
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using Evvovik.Net.Http;
@@ -35,7 +36,7 @@ namespace Evvovik.Security.Tests
             Assert.Equal(("Bearer", 3600), (token.TokenType, token.ExpiresIn));
             Assert.NotEmpty(token.AccessToken);
 
-            Assert.Null((await _client.Authenticate("alice", "wrong")).AccessToken);
+            await Assert.ThrowsAsync<HttpRequestException>(() => _client.Authenticate("alice", "wrong"));
         }
 
         [Fact]
