@@ -16,7 +16,7 @@ namespace Evvovik.Security
     {
         private const string _CLIENT_AUTH_TOKEN = "<BASE64_CLIENT_CREDENTIALS>";
 
-        #region Implement IAuthClient
+        #region Implement IAuthenticationClient
 
         private readonly IHttpClientFactory _clientFactory;
 
