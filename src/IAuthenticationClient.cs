@@ -12,7 +12,7 @@ namespace Evvovik.Security
         Task<AuthTokenData> Authenticate(string username, string password, CancellationToken cancellationToken = default(CancellationToken));
 
         /// <summary>
-        /// Gets the open identifier connect configuration
+        /// Gets the OpenID Connect configuration
         /// </summary>
         Task<string> GetOpenIdConfiguration(CancellationToken cancellationToken);
     }
